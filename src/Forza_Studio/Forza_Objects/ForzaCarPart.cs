@@ -200,6 +200,8 @@ namespace ForzaStudio
             foreach (ForzaCarSubPart subPart in subParts)
             {
                 subPart.ProcessData(ref vertices);
+                faceCount += subPart.FaceCount;
+                this.vertexCount += subPart.VertexCount;
             }
         }
 
