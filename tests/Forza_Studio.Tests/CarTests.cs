@@ -48,6 +48,10 @@ namespace ForzaStudio.Tests
             Assert.Equal(4, car.Parts[1].VertexCount);
             Assert.Equal(8, car.FaceCount);
             Assert.Equal(12, car.VertexCount);
+
+            // A body flat in z: its z is the part's, not a division by a zero extent.
+            ForzaCar flat = new ForzaCar(ModelWriter.Save("flat.carbin", ModelFiles.Car(2, 0)));
+            AssertPosition(8, -2, 0, flat.Parts[0].SubParts[0].Vertices[0].position);
         }
 
         [Fact]

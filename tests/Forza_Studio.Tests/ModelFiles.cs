@@ -109,45 +109,52 @@ namespace ForzaStudio.Tests
         // with a 16-bit strip sub-part and a 32-bit one, and "wheel" (box -1..1, vertices in the second block).
         public static byte[] Car(uint type)
         {
+            return Car(type, 32767);
+        }
+
+        // The same car, with z of the body's vertices at -bodyZ or bodyZ: 0 makes it flat.
+        public static byte[] Car(uint type, short bodyZ)
+        {
             ModelWriter w = new ModelWriter().U32(type, 2);
-            CarPartStart(w, type, 10, 2, true, 2);
+            CarPartStart(w, type, 10, 2, bodyZ, 2);
             CarSubPart(w, 0, 2, 0, 1, 2, 3, 65535, 0, 2, 3);
             CarSubPart(w, 1, 4, 3, 2, 1, 65535, 3, 1, 0);
-            CarPartEnd(w, false);
-            CarPartStart(w, type, 0, 1, false, 1);
+            CarPartEnd(w, -1);
+            CarPartStart(w, type, 0, 1, -1, 1);
             CarSubPart(w, 0, 2, 0, 1, 2, 2, 3);
-            CarPartEnd(w, true);
+            CarPartEnd(w, 32767);
             return w.ToArray();
         }
 
-        private static void CarPartStart(ModelWriter w, uint type, float x, float box, bool firstBlock, uint subPartCount)
+        private static void CarPartStart(ModelWriter w, uint type, float x, float box, short firstBlockZ, uint subPartCount)
         {
             if (type == 2 || type == 3)
             {
                 w.U32(0);
             }
             w.F(x, 0, 0, -box, -box, -box, box, box, box, 0, 0, 0, 0, 0).U32(0, 0, 0, 0, 0, 0, 0, 0).Byte(4).Text("body").U32(0);
-            CarVertices(w, firstBlock);
+            CarVertices(w, firstBlockZ);
             w.U32(0, subPartCount);
         }
 
-        private static void CarPartEnd(ModelWriter w, bool secondBlock)
+        private static void CarPartEnd(ModelWriter w, short secondBlockZ)
         {
             w.U32(0);
-            CarVertices(w, secondBlock);
+            CarVertices(w, secondBlockZ);
             w.U32(0).Byte(0).U32(0, 0, 0, 0, 0, 0);
         }
 
-        // Four SHORT4N vertices: (-1, -1, -1), (1, 1, 1), (1, -1, 1) and (-1, 1, -1).
-        private static void CarVertices(ModelWriter w, bool present)
+        // Four SHORT4N vertices (-1, -1, -z), (1, 1, z), (1, -1, z) and (-1, 1, -z), z in 32767ths;
+        // none when z is -1.
+        private static void CarVertices(ModelWriter w, short z)
         {
-            if (!present)
+            if (z < 0)
             {
                 w.U32(0, 8);
                 return;
             }
-            w.U32(4, 8).I16(-32767, -32767, -32767, 32767, 32767, 32767, 32767, 32767);
-            w.I16(32767, -32767, 32767, 32767, -32767, 32767, -32767, 32767);
+            w.U32(4, 8).I16(-32767, -32767, (short)-z, 32767, 32767, 32767, z, 32767);
+            w.I16(32767, -32767, z, 32767, -32767, 32767, (short)-z, 32767);
         }
 
         private static void CarSubPart(ModelWriter w, int lod, int indexSize, params int[] indices)

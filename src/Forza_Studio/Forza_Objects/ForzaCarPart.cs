@@ -166,9 +166,9 @@ namespace ForzaStudio
                     float scaleYBound = maxYBound - minYBound;
                     float scaleZBound = maxZBound - minZBound;
 
-                    float scaleX2 = scaleX / scaleXBound;
-                    float scaleY2 = scaleY / scaleYBound;
-                    float scaleZ2 = scaleZ / scaleZBound;
+                    float scaleX2 = scaleXBound != 0 ? scaleX / scaleXBound : 0;
+                    float scaleY2 = scaleYBound != 0 ? scaleY / scaleYBound : 0;
+                    float scaleZ2 = scaleZBound != 0 ? scaleZ / scaleZBound : 0;
 
                     // Scale the model to fit the bounds
                     for (int i = 0; i < vertices.Length; i++)
