@@ -29,10 +29,22 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class VertexDeclaration
+    public class VertexDeclaration : System.IDisposable
     {
+        private bool isDisposed;
+
         public VertexDeclaration(GraphicsDevice device, VertexElement[] elements)
         {
+        }
+
+        public bool IsDisposed
+        {
+            get { return isDisposed; }
+        }
+
+        public void Dispose()
+        {
+            isDisposed = true;
         }
     }
 

@@ -16,9 +16,14 @@ namespace ForzaStudio.Tests
             {
                 GraphicsDevice device = new GraphicsDevice();
                 model.Draw(ref device);
-                Assert.NotNull(device.VertexDeclaration);
-                Assert.Equal(model.FaceCount, device.PrimitivesDrawn);
+                VertexDeclaration declaration = device.VertexDeclaration;
+                Assert.NotNull(declaration);
+                // The next frame draws with the same declaration, and Dispose releases it.
+                model.Draw(ref device);
+                Assert.Same(declaration, device.VertexDeclaration);
+                Assert.Equal(2 * model.FaceCount, device.PrimitivesDrawn);
                 model.Dispose();
+                Assert.True(declaration.IsDisposed);
             }
             foreach (ForzaCarPart part in car.Parts)
             {

@@ -22,6 +22,7 @@ namespace ForzaStudio
         private int indexSize;
         private int indexCount;
         private List<List<int>> triangleStrips;
+        private VertexDeclaration vertexDeclaration;
 
         public float XUVOffset;
         public float XUVScale;
@@ -371,7 +372,11 @@ namespace ForzaStudio
 
         public override void Draw(ref GraphicsDevice device)
         {
-            device.VertexDeclaration = new VertexDeclaration(device, ForzaVertex.VertexElements);
+            if (vertexDeclaration == null)
+            {
+                vertexDeclaration = new VertexDeclaration(device, ForzaVertex.VertexElements);
+            }
+            device.VertexDeclaration = vertexDeclaration;
             device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, Vertices, 0, Vertices.Length, Indices, 0, FaceCount);
         }
 
@@ -379,6 +384,10 @@ namespace ForzaStudio
         {
             indices = null;
             vertices = null;
+            if (vertexDeclaration != null)
+            {
+                vertexDeclaration.Dispose();
+            }
         }
     }
 }

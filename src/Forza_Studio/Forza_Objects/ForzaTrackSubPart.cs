@@ -15,6 +15,7 @@ namespace ForzaStudio
         private ForzaTrackPart parent;
         private int[] indices;
         private ForzaVertex[] vertices;
+        private VertexDeclaration vertexDeclaration;
 
         public ForzaTrackPart Parent { get { return parent; } }
         public string Name { get { return name; } }
@@ -205,7 +206,11 @@ namespace ForzaStudio
 
         public override void Draw(ref GraphicsDevice device)
         {
-            device.VertexDeclaration = new VertexDeclaration(device, ForzaVertex.VertexElements);
+            if (vertexDeclaration == null)
+            {
+                vertexDeclaration = new VertexDeclaration(device, ForzaVertex.VertexElements);
+            }
+            device.VertexDeclaration = vertexDeclaration;
             device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, Vertices, 0, VertexCount, Indices, 0, FaceCount);
         }
 
@@ -213,6 +218,10 @@ namespace ForzaStudio
         {
             indices = null;
             vertices = null;
+            if (vertexDeclaration != null)
+            {
+                vertexDeclaration.Dispose();
+            }
         }
     }
 }
