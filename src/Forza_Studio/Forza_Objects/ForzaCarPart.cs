@@ -153,14 +153,12 @@ namespace ForzaStudio
                     float maxZBound = float.MinValue;
                     foreach (ForzaVertex vertex in vertices)
                     {
-                        ForzaVertex _vertex = (ForzaVertex)vertex;
-
-                        if (_vertex.position.X < minXBound) { minXBound = _vertex.position.X; }
-                        if (_vertex.position.Y < minYBound) { minYBound = _vertex.position.Y; }
-                        if (_vertex.position.Z < minZBound) { minZBound = _vertex.position.Z; }
-                        if (_vertex.position.X > maxXBound) { maxXBound = _vertex.position.X; }
-                        if (_vertex.position.Y > maxYBound) { maxYBound = _vertex.position.Y; }
-                        if (_vertex.position.Z > maxZBound) { maxZBound = _vertex.position.Z; }
+                        if (vertex.position.X < minXBound) { minXBound = vertex.position.X; }
+                        if (vertex.position.Y < minYBound) { minYBound = vertex.position.Y; }
+                        if (vertex.position.Z < minZBound) { minZBound = vertex.position.Z; }
+                        if (vertex.position.X > maxXBound) { maxXBound = vertex.position.X; }
+                        if (vertex.position.Y > maxYBound) { maxYBound = vertex.position.Y; }
+                        if (vertex.position.Z > maxZBound) { maxZBound = vertex.position.Z; }
                     }
                     float scaleXBound = maxXBound - minXBound;
                     float scaleYBound = maxYBound - minYBound;
@@ -215,7 +213,7 @@ namespace ForzaStudio
 
         private float BoundShortToFloat(short value)
         {
-            return ((float)value) / 32512.0f;
+            return value / 32512.0f;
         }
 
         public override void Draw(ref GraphicsDevice device)
