@@ -313,32 +313,32 @@ namespace ForzaStudio
         {
             int degen = 0;
             int norm = 0;
-            foreach (List<int> list2 in triangleStrips)
+            foreach (List<int> strip in triangleStrips)
             {
                 int quadCount = 0;
                 int degenCount = 0;
                 int normCount = 0;
                 int j = 0;
-                while (j < list2.Count)
+                while (j < strip.Count)
                 {
-                    int count = list2.Count - j;
+                    int count = strip.Count - j;
                     if (count < 3)
                     {
                         break;
                     }
                     if (count > 3)
                     {
-                        Vector3[] vectorArray3 = new Vector3[] { Vertices[list2[j]].position, Vertices[list2[j + 1]].position, Vertices[list2[j + 2]].position, Vertices[list2[j + 3]].position };
-                        Vector3 edgeA = vectorArray3[0] - vectorArray3[1];
-                        Vector3 edgeB = vectorArray3[1] - vectorArray3[2];
-                        Vector3 edgeC = vectorArray3[2] - vectorArray3[3];
-                        Vector3 edgeD = vectorArray3[3] - vectorArray3[0];
+                        Vector3[] corners = new Vector3[] { Vertices[strip[j]].position, Vertices[strip[j + 1]].position, Vertices[strip[j + 2]].position, Vertices[strip[j + 3]].position };
+                        Vector3 edgeA = corners[0] - corners[1];
+                        Vector3 edgeB = corners[1] - corners[2];
+                        Vector3 edgeC = corners[2] - corners[3];
+                        Vector3 edgeD = corners[3] - corners[0];
                         Vector3 normal = Vector3.Cross(edgeA, edgeB);
-                        float dot = Vector3.Dot(edgeA, normal);
-                        float f2 = Vector3.Dot(edgeB, normal);
-                        float f3 = Vector3.Dot(edgeC, normal);
-                        float f4 = Vector3.Dot(edgeD, normal);
-                        if ((dot < 1E-08f) || (f2 < 1E-08f) || (f3 < 1E-08f) || (f4 < 1E-08f))
+                        float dotA = Vector3.Dot(edgeA, normal);
+                        float dotB = Vector3.Dot(edgeB, normal);
+                        float dotC = Vector3.Dot(edgeC, normal);
+                        float dotD = Vector3.Dot(edgeD, normal);
+                        if ((dotA < 1E-08f) || (dotB < 1E-08f) || (dotC < 1E-08f) || (dotD < 1E-08f))
                         {
                             j += 2;
                             quadCount++;
@@ -349,7 +349,7 @@ namespace ForzaStudio
                             continue;
                         }
                     }
-                    if (((list2[j] == list2[j + 1]) || (list2[j + 1] == list2[j + 2])) || (list2[j] == list2[j + 2]))
+                    if (((strip[j] == strip[j + 1]) || (strip[j + 1] == strip[j + 2])) || (strip[j] == strip[j + 2]))
                     {
                         j++;
                         degenCount++;
@@ -367,7 +367,7 @@ namespace ForzaStudio
                 degen += quadCount;
                 norm += normCount;
             }
-            float ratio = ((float)degen) / ((float)norm);
+            float ratio = (float)degen / norm;
         }
 
         public override void Draw(ref GraphicsDevice device)
