@@ -81,10 +81,10 @@ namespace ForzaStudio
             }
         }
 
-        private void Initialize(string filename, EndianStream stream)
+        private void Initialize(string trackName, EndianStream stream)
         {
             this.stream = new EndianStream(stream, true);
-            this.TrackName = filename;
+            this.TrackName = trackName;
             Stream.Position += 176;
             int length = Stream.ReadInt32();
             name = Stream.ReadASCII(length);
@@ -99,10 +99,10 @@ namespace ForzaStudio
             {
                 vertices[i] = new ForzaVertex(ForzaVersion.Forza3, ForzaObjectType.TrackObject, this.Stream, vertexSize);
             }
-            uint unkCount1 = Stream.ReadUInt32();
+            Stream.ReadUInt32();
             uint subObjectCount = Stream.ReadUInt32();
-            unkCount1 = Stream.ReadUInt32();
-            unkCount1 = Stream.ReadUInt32();
+            Stream.ReadUInt32();
+            Stream.ReadUInt32();
             CheckCount(subObjectCount, 1);
             this.Subparts = new ForzaTrackSubPart[subObjectCount];
             for (int i = 0; i < subObjectCount; i++)
