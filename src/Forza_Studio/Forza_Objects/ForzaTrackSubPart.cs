@@ -70,11 +70,11 @@ namespace ForzaStudio
             name = stream.ReadASCII(nameLength);
             Stream.Position += 64;
             stream.ReadUInt32();
-            uint index = stream.ReadUInt32();
+            uint indexCount = stream.ReadUInt32();
             uint degenSeparator = stream.ReadUInt32();
-            CheckCount(index, 2);
-            this.indices = new int[index];
-            for (int i = 0; i < index; i++)
+            CheckCount(indexCount, 2);
+            this.indices = new int[indexCount];
+            for (int i = 0; i < indexCount; i++)
             {
                 this.indices[i] = stream.ReadUInt16();
             }
